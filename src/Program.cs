@@ -311,10 +311,12 @@ namespace DbUpgrader
 
                         // Creates the Version table for databases that did not have one yet.
                         AddTable("Version", strFields, strTypes, "", strDbPath);
+                        // UpdateVersion writes only to an existing row, so the row is added here.
+                        InsertVersion(Version, strDbPath);
 
-                        // A database with no version gets the Version table and then continues at
-                        // the "1.17.2" step, not at "1.8.1".
-                        goto case "1.17.2";
+                        // A database with no version gets the Version table and then every step
+                        // from "1.8.1" on.
+                        goto case "1.8.1";
 
                     case "1.8.1":
 
