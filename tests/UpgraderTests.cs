@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
@@ -71,7 +72,7 @@ namespace DbUpgrader.Tests
                     cmd.CommandText = sql;
                     using (SQLiteDataReader r = cmd.ExecuteReader())
                     {
-                        var rows = new System.Collections.Generic.List<string>();
+                        List<string> rows = new List<string>();
                         while (r.Read())
                             rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r[i].ToString())));
                         return rows.ToArray();
