@@ -39,7 +39,12 @@ namespace DbUpgrader.Tests
 
         static string Run(string dir)
         {
-            Process p = Start(dir);
+            return Finish(Start(dir));
+        }
+
+        // Closes standard input, which answers the program's wait for a key, and returns what it printed.
+        static string Finish(Process p)
+        {
             p.StandardInput.Close();
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
@@ -193,10 +198,7 @@ namespace DbUpgrader.Tests
             Process p = Start(dir);
             Assert.False(p.WaitForExit(1000));
             p.StandardInput.WriteLine();
-            p.StandardInput.Close();
-            output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
+            output = Finish(p);
             Assert.Contains("already exists", output);
             Assert.Contains("at DbUpgrader.Upgrader.CreatDatabase", output);
         }
