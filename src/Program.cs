@@ -457,7 +457,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdCreate = dbConnection.CreateCommand();
                 // An empty default means the column is added with no default, so existing rows
@@ -493,7 +493,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdCreate = dbConnection.CreateCommand();
                 cmdCreate.CommandText = "alter table " + strTale + " add column ";
@@ -502,7 +502,7 @@ namespace DbUpgrader
                 {
                     if (string.IsNullOrEmpty(strDefaultValue[i]))
                     {
-                        cmdCreate.CommandText = cmdCreate.CommandText + "'" + strColumns[i] + "' " + strTypes[i];
+                        cmdCreate.CommandText = cmdCreate.CommandText + "'" + strColumns[i] + "' " + strTypes[i] + ", ";
                     }
                     else if (strTypes[i].Trim().Equals("TEXT"))
                     {
@@ -541,7 +541,7 @@ namespace DbUpgrader
             try
             {
                 Boolean bVersion = false;
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
 
                 SQLiteCommand cmdSelect = dbConnection.CreateCommand();
@@ -583,7 +583,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand _DropCmd = dbConnection.CreateCommand();
                 _DropCmd.CommandText = "delete from Version;";
@@ -603,7 +603,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdCreate = dbConnection.CreateCommand();
                 cmdCreate.CommandText = "update 'Version' set VersionNumber=@version";
@@ -629,7 +629,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdCreate = dbConnection.CreateCommand();
                 cmdCreate.CommandText = "create table '" + strTable + "' (";
@@ -662,7 +662,7 @@ namespace DbUpgrader
         {
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdInsert = dbConnection.CreateCommand();
                 cmdInsert.CommandText = "insert into '" + strTable + "' (";
@@ -717,12 +717,12 @@ namespace DbUpgrader
 
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
-                SQLiteCommand cmdSelect = dbConnection.CreateCommand();
+                using SQLiteCommand cmdSelect = dbConnection.CreateCommand();
                 // The table name is joined into the SQL text, so it must be a plain table name.
                 cmdSelect.CommandText = "select * from " + strTable;
-                SQLiteDataAdapter dbAdapter = new SQLiteDataAdapter();
+                using SQLiteDataAdapter dbAdapter = new SQLiteDataAdapter();
                 dbAdapter.SelectCommand = cmdSelect;
                 dbAdapter.Fill(dsResult, strTable);
             }
@@ -742,11 +742,11 @@ namespace DbUpgrader
 
             try
             {
-                SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
+                using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
-                SQLiteCommand cmdSelect = dbConnection.CreateCommand();
+                using SQLiteCommand cmdSelect = dbConnection.CreateCommand();
                 cmdSelect.CommandText = "SELECT name FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%' UNION ALL SELECT name FROM sqlite_temp_master WHERE type IN ('table','view') ORDER BY 1";
-                SQLiteDataAdapter dbAdapter = new SQLiteDataAdapter();
+                using SQLiteDataAdapter dbAdapter = new SQLiteDataAdapter();
                 dbAdapter.SelectCommand = cmdSelect;
                 DataSet dsResult = new DataSet();
                 dbAdapter.Fill(dsResult, "sqlite_master");
