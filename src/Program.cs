@@ -37,7 +37,7 @@ namespace DbUpgrader
                 if (File.Exists(dbPath))
                     UpgradeDatabase(dbPath);
                 else
-                    CreatDatabase(dbPath);
+                    CreateDatabase(dbPath);
             }
             catch (Exception ex)
             {
@@ -54,7 +54,7 @@ namespace DbUpgrader
         /// Creates the database file and every table at the latest layout, then records "2.1.0".
         /// The fields and types in each pair of arrays must line up by index.
         /// </summary>
-        static void CreatDatabase(String strDbPath)
+        static void CreateDatabase(String strDbPath)
         {
             try
             {
@@ -434,7 +434,7 @@ namespace DbUpgrader
 
                         Version = "2.1.0";
                         UpdateVersion(Version, strDbPath);
-                        // "2.1.0" is the last step and matches the version that CreatDatabase
+                        // "2.1.0" is the last step and matches the version that CreateDatabase
                         // writes.
                         break;
                 }
@@ -736,7 +736,7 @@ namespace DbUpgrader
         /// Looks for an exact, case-sensitive name match among the tables and views in both the
         /// main and the temp schema. On any error it returns false.
         /// </summary>
-        static Boolean TableExits(string strTable, string strDbPath)
+        static Boolean TableExists(string strTable, string strDbPath)
         {
             Boolean bExists = false;
 

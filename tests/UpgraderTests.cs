@@ -200,7 +200,7 @@ namespace DbUpgrader.Tests
             p.StandardInput.WriteLine();
             output = Finish(p);
             Assert.Contains("already exists", output);
-            Assert.Contains("at DbUpgrader.Upgrader.CreatDatabase", output);
+            Assert.Contains("at DbUpgrader.Upgrader.CreateDatabase", output);
         }
     }
 }
