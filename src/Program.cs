@@ -19,17 +19,17 @@ namespace DbUpgrader
                 string startAppFolder = "Garletix MyConnect";
                 string startAppResourceFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\" + startAppFolder + "\\resources\\";
                 string dbPath = startAppResourceFolder + "db\\db.sqlite";
-                string _backUpDbPath = startAppResourceFolder + "db\\db_BackUp.sqlite";
+                string backUpDbPath = startAppResourceFolder + "db\\db_BackUp.sqlite";
 
                 // A backup file takes priority. It replaces the current database before any
                 // upgrade runs.
-                if (File.Exists(_backUpDbPath))
+                if (File.Exists(backUpDbPath))
                 {
                     // File.Move throws if the target already exists, so the current database is
                     // deleted first.
                     if (File.Exists(dbPath))
                         File.Delete(dbPath);
-                    File.Move(_backUpDbPath, dbPath);
+                    File.Move(backUpDbPath, dbPath);
                 }
 
                 // The existing file is upgraded in place. A new database is created only when none
@@ -453,7 +453,7 @@ namespace DbUpgrader
         /// default, and any other type gets the default as written. For example, ("Products",
         /// "Parent", "TEXT", "0") gives: alter table Products add column Parent TEXT default '0'.
         /// </summary>
-        static void AddColumn(string strTale, string strColumn, string strType, string strDefaultValue, string strDbPath)
+        static void AddColumn(string strTable, string strColumn, string strType, string strDefaultValue, string strDbPath)
         {
             try
             {
@@ -464,15 +464,15 @@ namespace DbUpgrader
                 // hold null.
                 if (string.IsNullOrEmpty(strDefaultValue))
                 {
-                    cmdCreate.CommandText = "alter table " + strTale + " add column " + strColumn + " " + strType;
+                    cmdCreate.CommandText = "alter table " + strTable + " add column " + strColumn + " " + strType;
                 }
                 else if (strType.Trim().Equals("TEXT"))
                 {
-                    cmdCreate.CommandText = "alter table " + strTale + " add column " + strColumn + " " + strType + " default '" + strDefaultValue + "'";
+                    cmdCreate.CommandText = "alter table " + strTable + " add column " + strColumn + " " + strType + " default '" + strDefaultValue + "'";
                 }
                 else
                 {
-                    cmdCreate.CommandText = "alter table " + strTale + " add column " + strColumn + " " + strType + " default " + strDefaultValue;
+                    cmdCreate.CommandText = "alter table " + strTable + " add column " + strColumn + " " + strType + " default " + strDefaultValue;
                 }
                 cmdCreate.ExecuteNonQuery();
                 cmdCreate.Dispose();
@@ -489,14 +489,14 @@ namespace DbUpgrader
         /// from the loop and always gets a default clause. The defaults and types arrays must be at
         /// least as long as strColumns. Errors are swallowed.
         /// </summary>
-        static void AddColumns(string strTale, string[] strColumns, string[] strTypes, string[] strDefaultValue, string strDbPath)
+        static void AddColumns(string strTable, string[] strColumns, string[] strTypes, string[] strDefaultValue, string strDbPath)
         {
             try
             {
                 using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
                 SQLiteCommand cmdCreate = dbConnection.CreateCommand();
-                cmdCreate.CommandText = "alter table " + strTale + " add column ";
+                cmdCreate.CommandText = "alter table " + strTable + " add column ";
 
                 for (int i = 0; i < strColumns.Count() - 1; i++)
                 {
@@ -585,10 +585,10 @@ namespace DbUpgrader
             {
                 using SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + strDbPath);
                 dbConnection.Open();
-                SQLiteCommand _DropCmd = dbConnection.CreateCommand();
-                _DropCmd.CommandText = "delete from Version;";
-                _DropCmd.ExecuteNonQuery();
-                _DropCmd.Dispose();
+                SQLiteCommand cmdDelete = dbConnection.CreateCommand();
+                cmdDelete.CommandText = "delete from Version;";
+                cmdDelete.ExecuteNonQuery();
+                cmdDelete.Dispose();
                 dbConnection.Dispose();
             }
             catch
@@ -625,7 +625,7 @@ namespace DbUpgrader
         /// INTEGER, PRIMARY KEY(a)). Errors, such as the table already existing, are printed and do
         /// not stop the caller.
         /// </summary>
-        static void AddTable(string strTable, string[] strFields, string[] strTypes, string strConstrains, string strDbPath)
+        static void AddTable(string strTable, string[] strFields, string[] strTypes, string strConstraints, string strDbPath)
         {
             try
             {
@@ -639,13 +639,13 @@ namespace DbUpgrader
                 {
                     cmdCreate.CommandText = cmdCreate.CommandText + "'" + strFields[i] + "' " + strTypes[i] + ", ";
                 }
-                if (string.IsNullOrEmpty(strConstrains))
+                if (string.IsNullOrEmpty(strConstraints))
                 {
                     cmdCreate.CommandText = cmdCreate.CommandText + "'" + strFields[strFields.Length - 1] + "' " + strTypes[strTypes.Length - 1] + ")";
                 }
                 else
                 {
-                    cmdCreate.CommandText = cmdCreate.CommandText + "'" + strFields[strFields.Length - 1] + "' " + strTypes[strTypes.Length - 1] + ", " + strConstrains + ")";
+                    cmdCreate.CommandText = cmdCreate.CommandText + "'" + strFields[strFields.Length - 1] + "' " + strTypes[strTypes.Length - 1] + ", " + strConstraints + ")";
                 }
                 cmdCreate.ExecuteNonQuery();
                 cmdCreate.Dispose();
